@@ -34,7 +34,7 @@ namespace TaleWorlds.Library
 
     public struct Vec3
     {
-        public float X, Y, Z;
+        public float X, Y;
 
         public Vec2 AsVec2 => new Vec2(X, Y);
     }
@@ -265,15 +265,12 @@ namespace TaleWorlds.CampaignSystem
             Unknown
         }
 
-        public readonly List<MobileParty> Parties = new List<MobileParty>();
-
         public void DisperseArmy(ArmyDispersionReason reason)
         {
-            foreach (MobileParty party in Parties)
+            foreach (MobileParty party in Campaign.Current.Parties.Where(p => p.Army == this))
             {
                 party.Army = null;
             }
-            Parties.Clear();
         }
     }
 
