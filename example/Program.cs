@@ -67,6 +67,6 @@ if (token == "close_window")
     lord.IsPrisoner = prisoner == "lord";
     player.IsPrisoner = prisoner == "player";
     Console.WriteLine($"Battle over; taken prisoner: {prisoner}");
-    CampaignEvents.MapEventEnded.Invoke(new MapEvent());
+    CampaignEvents.MapEventEnded.Invoke(new MapEvent { IsPlayerMapEvent = true });
     PrintParties();
 }

@@ -36,9 +36,9 @@ namespace Duels
         // call when battle ends used to reset enemy troops if in duel mode
         private void OnMapEventEnded(MapEvent obj)
         {
-            // Every map event ending reaches this handler, so the flag keeps it from touching
-            // unrelated battles.
-            if (inDuelSetup == true)
+            // Every map event ending reaches this handler, so the flag and the player's battle keep
+            // it from touching unrelated ones.
+            if (inDuelSetup == true && obj.IsPlayerMapEvent)
             {
                 if (!duelEnemy.IsPrisoner)
                 {
@@ -69,6 +69,8 @@ namespace Duels
         // Used to add dialog options
         public void OnSessionLaunched(CampaignGameStarter campaignGameStarter)
         {
+            // Drops a duel left pending by another session.
+            inDuelSetup = false;
             AddDialogs(campaignGameStarter);
         }
         public override void SyncData(IDataStore dataStore)
@@ -119,6 +121,8 @@ namespace Duels
         /// </summary>
         private static bool Duel_on_condition_1()
         {
+            if (MobileParty.ConversationParty == null)
+                return false;
             // Check traits of Lord to see if duel can commence
             int valor = Hero.OneToOneConversationHero.GetHeroTraits().Valor;
             int honor = Hero.OneToOneConversationHero.GetHeroTraits().Honor;
@@ -129,6 +133,9 @@ namespace Duels
             // Valor and honor of zero still pass, so only negative traits make the lord refuse.
             if (valor >= 0 && honor >= 0 && Hero.OneToOneConversationHero.IsHealthFull() && MobileParty.ConversationParty.Army == null && MobileParty.MainParty.Army == null && nearby_parties.Count() == 0 && nearby_settlements.Count() == 0)
             {
+                // A pending duel keeps its saved rosters; only its lord accepts.
+                if (inDuelSetup)
+                    return duelEnemy == Hero.OneToOneConversationHero;
                 duelEnemy = Hero.OneToOneConversationHero;
                 inDuelSetup = true;
                 duelEnemyParty = MobileParty.ConversationParty;

@@ -124,6 +124,7 @@ namespace TaleWorlds.CampaignSystem
 
     public class MapEvent
     {
+        public bool IsPlayerMapEvent;
     }
 
     public interface IDataStore
@@ -137,9 +138,6 @@ namespace TaleWorlds.CampaignSystem
         public abstract void SyncData(IDataStore dataStore);
     }
 
-    /// <summary>
-    /// One recorded line of conversation.
-    /// </summary>
     public class ConversationSentence
     {
         public delegate bool OnConditionDelegate();

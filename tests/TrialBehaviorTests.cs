@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.Core;
 using TaleWorlds.Library;
@@ -97,6 +96,7 @@ namespace Duels.Tests
         [InlineData("main party in an army")]
         [InlineData("lord party within 5")]
         [InlineData("village within 5")]
+        [InlineData("lord leads no party")]
         public void LordRefusesAndBothPartiesStayWhole(string obstacle)
         {
             switch (obstacle)
@@ -108,6 +108,7 @@ namespace Duels.Tests
                 case "main party in an army": playerParty.Army = new Army(); break;
                 case "lord party within 5": new MobileParty { Position = new Vec2(6f, 0f), IsLordParty = true }; break;
                 case "village within 5": new Settlement { Position = new Vec2(2f, 4f), IsVillage = true }; break;
+                case "lord leads no party": campaign.ConversationParty = null; break;
             }
 
             var (lines, token) = Converse();
@@ -124,10 +125,13 @@ namespace Duels.Tests
             Converse();
 
             CampaignEvents.MapEventEnded.Invoke(new MapEvent());
+            AssertParty(playerParty, player, 1, 0);
+
+            CampaignEvents.MapEventEnded.Invoke(new MapEvent { IsPlayerMapEvent = true });
             AssertParty(playerParty, player, 21, 20);
             AssertParty(lordParty, lord, 31, 30);
 
-            CampaignEvents.MapEventEnded.Invoke(new MapEvent());
+            CampaignEvents.MapEventEnded.Invoke(new MapEvent { IsPlayerMapEvent = true });
             AssertParty(playerParty, player, 21, 20);
             AssertParty(lordParty, lord, 31, 30);
         }
@@ -136,6 +140,7 @@ namespace Duels.Tests
         [InlineData("lord taken prisoner", 21, 20, 1, 0)]
         [InlineData("main hero taken prisoner", 1, 0, 31, 30)]
         [InlineData("lord gone from his roster", 21, 20, 31, 30)]
+        [InlineData("challenged again", 21, 20, 31, 30)]
         public void BattleEndRules(string outcome, int playerMen, int playerTroops, int lordMen, int lordTroops)
         {
             Converse();
@@ -144,9 +149,10 @@ namespace Duels.Tests
                 case "lord taken prisoner": lord.IsPrisoner = true; break;
                 case "main hero taken prisoner": player.IsPrisoner = true; break;
                 case "lord gone from his roster": lordParty.MemberRoster.Reset(); break;
+                case "challenged again": Converse(); break;
             }
 
-            CampaignEvents.MapEventEnded.Invoke(new MapEvent());
+            CampaignEvents.MapEventEnded.Invoke(new MapEvent { IsPlayerMapEvent = true });
 
             AssertParty(playerParty, player, playerMen, playerTroops);
             AssertParty(lordParty, lord, lordMen, lordTroops);
