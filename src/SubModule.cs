@@ -1,8 +1,6 @@
-using Helpers;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.Core;
-using static TaleWorlds.Core.ItemObject;
 
 namespace Duels
 {

@@ -6,14 +6,6 @@ using System.Linq;
 using TaleWorlds.Core;
 using TaleWorlds.Library;
 
-namespace Helpers
-{
-    // SubModule.cs has "using Helpers;", so the namespace must exist.
-    public static class StandIn
-    {
-    }
-}
-
 namespace TaleWorlds.Library
 {
     public struct Vec2
@@ -52,10 +44,6 @@ namespace TaleWorlds.Core
     }
 
     public interface IGameStarter
-    {
-    }
-
-    public class ItemObject
     {
     }
 
