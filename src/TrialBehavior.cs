@@ -141,9 +141,8 @@ namespace Duels
                 duelEnemyParty = MobileParty.ConversationParty;
                 // The copy is taken before the Reset below; without it, the lord's troops would be
                 // lost for good.
-                TroopRoster duelEnemyRosterOriginal = new TroopRoster();
-                duelEnemyRosterOriginal.Add(MobileParty.ConversationParty.MemberRoster);
-                duelEnemyRoster = duelEnemyRosterOriginal;
+                duelEnemyRoster = new TroopRoster();
+                duelEnemyRoster.Add(MobileParty.ConversationParty.MemberRoster);
                 // The copy then drops the hero, so that later only his troops are added back.
                 duelEnemyRoster.RemoveTroop(duelEnemy.CharacterObject, 1, default(UniqueTroopDescriptor), 0);
                 MobileParty.ConversationParty.MemberRoster.Reset();
@@ -156,9 +155,8 @@ namespace Duels
                     MobileParty.ConversationParty.Army.DisperseArmy(Army.ArmyDispersionReason.Unknown);
                 // The player's party gets the same treatment as the lord's: copy the troops, drop
                 // the hero, then leave only the hero in the party.
-                TroopRoster duelHeroRosterOriginal = new TroopRoster();
-                duelHeroRosterOriginal.Add(MobileParty.MainParty.MemberRoster);
-                duelHeroRoster = duelHeroRosterOriginal;
+                duelHeroRoster = new TroopRoster();
+                duelHeroRoster.Add(MobileParty.MainParty.MemberRoster);
                 duelHeroRoster.RemoveTroop(Hero.MainHero.CharacterObject, 1, default(UniqueTroopDescriptor), 0);
                 MobileParty.MainParty.MemberRoster.Reset();
                 MobileParty.MainParty.AddElementToMemberRoster(Hero.MainHero.CharacterObject, 1, true);
