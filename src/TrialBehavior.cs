@@ -34,11 +34,11 @@ namespace Duels
             CampaignEvents.MapEventEnded.AddNonSerializedListener(this, OnMapEventEnded);
         }
         // call when battle ends used to reset enemy troops if in duel mode
-        private void OnMapEventEnded(MapEvent obj)
+        private void OnMapEventEnded(MapEvent mapEvent)
         {
             // Every map event ending reaches this handler, so the flag and the player's battle keep
             // it from touching unrelated ones.
-            if (inDuelSetup == true && obj.IsPlayerMapEvent)
+            if (inDuelSetup && mapEvent.IsPlayerMapEvent)
             {
                 if (!duelEnemy.IsPrisoner)
                 {
