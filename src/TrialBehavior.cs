@@ -95,8 +95,8 @@ namespace Duels
                                  "trial_responce", // input_token - ID of dialog to next open when choosen option (id of output previous dialog option)
                                  "lord_attack_verify_commit", // outputtoken - ID of next opened dialog after this dialog option chosen ID
                                  "You dare challenge me?", // text of dialog lord says to player
-                                 new ConversationSentence.OnConditionDelegate(Duel_on_condition_1), // function that returns if this dialog option will be available and prepares the duel
-                                 new ConversationSentence.OnConsequenceDelegate(Duel_on_consequence_1), // function called when this dialog option is chosen
+                                 new ConversationSentence.OnConditionDelegate(Duel_accept_on_condition), // function that returns if this dialog option will be available and prepares the duel
+                                 new ConversationSentence.OnConsequenceDelegate(Duel_accept_on_consequence), // function called when this dialog option is chosen
                                  203); // Priority of dialog to open over other dialogs
 
             starter.AddDialogLine("trial_by_combat_recipient", // ID
@@ -119,7 +119,7 @@ namespace Duels
         /// Despite its name, this check also sets up the duel: when it passes, it strips both
         /// parties down to their heroes.
         /// </summary>
-        private static bool Duel_on_condition_1()
+        private static bool Duel_accept_on_condition()
         {
             if (MobileParty.ConversationParty == null)
                 return false;
@@ -168,7 +168,7 @@ namespace Duels
             }
         }
 
-        private static void Duel_on_consequence_1()
+        private static void Duel_accept_on_consequence()
         {
         }
 

@@ -76,7 +76,7 @@ namespace Duels.Tests
             Assert.Empty(otherStarter.CampaignBehaviors);
         }
 
-        // Valor and honor are both zero here: the edge that Duel_on_condition_1's comment names.
+        // Valor and honor are both zero here: the edge that Duel_accept_on_condition's comment names.
         [Fact]
         public void AcceptedDuelLeavesEachPartyWithItsHeroAlone()
         {
